@@ -59,7 +59,7 @@ public class TutorialController : MonoBehaviour
 		});
 	}
 
-	public void Blink(int times, Action onComplete = null)
+	public void Blink(int times = -1, Action onComplete = null)
 	{
 		gameObject.SetActive(true);
 		StopBlink();

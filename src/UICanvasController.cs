@@ -145,7 +145,7 @@ public class UICanvasController : MonoBehaviour
 				CrystalShopButton.gameObject.SetActive(state);
 				break;
 			case UIButtons.Progress:
-				ProgressButton.gameObject.SetActive(false);
+				ProgressButton.gameObject.SetActive(state);
 				break;
 		}
 	}

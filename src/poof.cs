@@ -8,20 +8,21 @@ public class poof : MonoBehaviour
     private Coroutine _sparkCoroutine;
     private GameController GameController;
 
-    private void Start()
+    private void Awake()
     {
         GameController = GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>();
         _parentToObjects = GameObject.FindGameObjectWithTag("ParentToObjects");
     }
 
     /// <summary>
-    /// Sparks is moved under the shared object parent each time this is enabled; _parentToObjects
-    /// is set in Start, which runs after the first OnEnable.
+    /// Sparks is moved under the shared object parent each time this is enabled, then flies to the
+    /// progress button; _parentToObjects is set in Awake, which runs before the first OnEnable.
     /// </summary>
     private void OnEnable()
     {
         Sparks = transform.GetChild(0).gameObject;
         Sparks.transform.SetParent(_parentToObjects.transform);
+        _sparkCoroutine = StartCoroutine(SparksMove());
     }
 
     private IEnumerator SparksMove()

@@ -1,0 +1,11 @@
+public enum UIButtons
+{
+    CatShop,
+    Levels,
+    Magneto,
+    Settings,
+    Upgrades,
+    Wiki,
+    CrystalShop,
+    Progress
+}
