@@ -3,6 +3,7 @@
 // with their eases; nothing else of DOTween is here.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,31 +14,13 @@ namespace DG.Tweening
     /// <summary>
     /// OutQuad is not named by the scripts but is DOTween's default ease for tweens.
     /// </summary>
-    public enum Ease
-    {
-        Linear,
-        OutQuad,
-        InCubic,
-        InQuint,
-        OutBack,
-        OutExpo
-    }
+    public enum Ease { Linear, OutQuad, InCubic, InQuint, OutBack, OutExpo }
 
-    public enum LoopType
-    {
-        Restart,
-        Yoyo
-    }
+    public enum LoopType { Restart, Yoyo }
 
-    public enum PathType
-    {
-        CatmullRom
-    }
+    public enum PathType { CatmullRom }
 
-    public enum PathMode
-    {
-        TopDown2D
-    }
+    public enum PathMode { TopDown2D }
 
     public static class DOTween
     {
@@ -45,10 +28,7 @@ namespace DG.Tweening
 
         private static readonly List<Tween> _tweens = new List<Tween>();
 
-        public static Sequence Sequence()
-        {
-            return new Sequence();
-        }
+        public static Sequence Sequence() => new Sequence();
 
         /// <summary>
         /// Engine hook, once a frame: advances every live tween that is not inside a sequence.
@@ -58,18 +38,10 @@ namespace DG.Tweening
         {
             foreach (var tween in _tweens.ToArray())
             {
-                if (!tween.IsActive || tween.Parent != null)
-                {
-                    continue;
-                }
-
-                if (tween.IsTargetDestroyed)
-                {
-                    tween.Deactivate();
-                    continue;
-                }
-
-                tween.Update(deltaTime);
+                if (!tween.IsActive || tween.Parent != null) continue;
+                // A tween whose target was destroyed is killed.
+                if (tween.IsTargetDestroyed) tween.Deactivate();
+                else tween.Update(deltaTime);
             }
 
             _tweens.RemoveAll(t => !t.IsActive || t.Parent != null);
@@ -80,18 +52,11 @@ namespace DG.Tweening
         /// </summary>
         internal static void Clear()
         {
-            foreach (var tween in _tweens.ToArray())
-            {
-                tween.Deactivate();
-            }
-
+            foreach (var tween in _tweens.ToArray()) tween.Deactivate();
             _tweens.Clear();
         }
 
-        internal static void Add(Tween tween)
-        {
-            _tweens.Add(tween);
-        }
+        internal static void Add(Tween tween) => _tweens.Add(tween);
 
         /// <summary>
         /// Kills the tweens of target that are not inside a sequence, as DOKill does.
@@ -116,31 +81,21 @@ namespace DG.Tweening
         /// </summary>
         internal static float Evaluate(Ease ease, float t)
         {
+            var u = t - 1;
             switch (ease)
             {
-                case Ease.OutQuad:
-                    return -t * (t - 2);
-                case Ease.InCubic:
-                    return t * t * t;
-                case Ease.InQuint:
-                    return t * t * t * t * t;
-                case Ease.OutBack:
-                    t -= 1;
-                    return t * t * ((BackOvershoot + 1) * t + BackOvershoot) + 1;
-                case Ease.OutExpo:
-                    return t >= 1 ? 1 : 1 - (float)Math.Pow(2, -10 * t);
-                default:
-                    return t;
+                case Ease.OutQuad: return -t * (t - 2);
+                case Ease.InCubic: return t * t * t;
+                case Ease.InQuint: return t * t * t * t * t;
+                case Ease.OutBack: return u * u * ((BackOvershoot + 1) * u + BackOvershoot) + 1;
+                case Ease.OutExpo: return t >= 1 ? 1 : 1 - (float)Math.Pow(2, -10 * t);
+                default: return t;
             }
         }
 
         internal static void Call(TweenCallback callback)
         {
-            if (callback == null)
-            {
-                return;
-            }
-
+            if (callback == null) return;
             try
             {
                 callback();
@@ -177,23 +132,14 @@ namespace DG.Tweening
             DOTween.Add(this);
         }
 
-        internal float FullDuration
-        {
-            get { return Loops == -1 ? float.PositiveInfinity : Duration * Loops; }
-        }
+        internal float FullDuration => Loops == -1 ? float.PositiveInfinity : Duration * Loops;
 
         /// <summary>
         /// Loops and delay can no longer change once the tween has started or is in a sequence.
         /// </summary>
-        internal bool IsLocked
-        {
-            get { return StartupDone || Parent != null; }
-        }
+        internal bool IsLocked => StartupDone || Parent != null;
 
-        internal virtual bool IsTargetDestroyed
-        {
-            get { return false; }
-        }
+        internal virtual bool IsTargetDestroyed => false;
 
         internal abstract void Startup();
 
@@ -201,28 +147,17 @@ namespace DG.Tweening
 
         internal void Update(float deltaTime)
         {
-            if (!IsPlaying)
-            {
-                return;
-            }
-
+            if (!IsPlaying) return;
             if (_elapsedDelay < Delay)
             {
                 _elapsedDelay += deltaTime;
-                if (_elapsedDelay < Delay)
-                {
-                    return;
-                }
-
+                if (_elapsedDelay < Delay) return;
                 deltaTime = _elapsedDelay - Delay;
             }
 
             Goto(_elapsed + deltaTime);
             // Auto-kill.
-            if (IsActive && IsComplete)
-            {
-                Deactivate();
-            }
+            if (IsActive && IsComplete) Deactivate();
         }
 
         /// <summary>
@@ -266,42 +201,26 @@ namespace DG.Tweening
 
             var wasComplete = IsComplete;
             IsComplete = complete;
-            if (complete && !wasComplete && IsActive)
-            {
-                DOTween.Call(OnCompleteCallback);
-            }
+            if (complete && !wasComplete && IsActive) DOTween.Call(OnCompleteCallback);
         }
 
         /// <summary>
         /// The time inside one loop as played: Yoyo plays its odd loops backwards.
         /// </summary>
-        internal float Played(int loop, float position)
-        {
-            return LoopType == LoopType.Yoyo && loop % 2 == 1 ? Duration - position : position;
-        }
+        internal float Played(int loop, float position) =>
+            LoopType == LoopType.Yoyo && loop % 2 == 1 ? Duration - position : position;
 
         internal void DoKill(bool complete)
         {
-            if (complete && Loops != -1)
-            {
-                Goto(FullDuration);
-            }
-
+            if (complete && Loops != -1) Goto(FullDuration);
             Deactivate();
         }
 
         internal void DoRewind(bool includeDelay)
         {
             IsPlaying = false;
-            if (includeDelay)
-            {
-                _elapsedDelay = 0;
-            }
-
-            if (_elapsed > 0 || !StartupDone)
-            {
-                Goto(0);
-            }
+            if (includeDelay) _elapsedDelay = 0;
+            if (_elapsed > 0 || !StartupDone) Goto(0);
         }
 
         internal virtual void Deactivate()
@@ -331,26 +250,16 @@ namespace DG.Tweening
             _apply = apply;
         }
 
-        internal override bool IsTargetDestroyed
-        {
-            get { return Target == null; }
-        }
+        internal override bool IsTargetDestroyed => Target == null;
 
         internal override void Startup()
         {
-            if (Target != null)
-            {
-                _takeStart();
-            }
+            if (Target != null) _takeStart();
         }
 
         internal override void Apply(int fromLoop, float fromPosition, int loop, float position)
         {
-            if (Target == null)
-            {
-                return;
-            }
-
+            if (Target == null) return;
             _apply(Duration > 0 ? DOTween.Evaluate(Ease, Played(loop, position) / Duration) : 1f);
         }
     }
@@ -360,32 +269,19 @@ namespace DG.Tweening
         private readonly List<Item> _items = new List<Item>();
         private float _lastInsertTime;
 
-        private class Item
-        {
-            public Tween Tween;
-            public float Start;
-            public float End;
-        }
+        private class Item { public Tween Tween; public float Start; public float End; }
 
-        internal Sequence() : base(Ease.Linear)
-        {
-        }
+        internal Sequence() : base(Ease.Linear) { }
 
         /// <summary>
         /// Adds t after everything already in the sequence.
         /// </summary>
-        public Sequence Append(Tween t)
-        {
-            return Insert(t, Duration);
-        }
+        public Sequence Append(Tween t) => Insert(t, Duration);
 
         /// <summary>
         /// Adds t alongside the last tween added (at its start, after its delay).
         /// </summary>
-        public Sequence Join(Tween t)
-        {
-            return Insert(t, _lastInsertTime);
-        }
+        public Sequence Join(Tween t) => Insert(t, _lastInsertTime);
 
         private Sequence Insert(Tween tween, float at)
         {
@@ -398,11 +294,7 @@ namespace DG.Tweening
             // A nested tween's delay becomes its place in the sequence.
             at += tween.Delay;
             tween.Delay = 0;
-            if (tween.Loops == -1)
-            {
-                tween.Loops = 1;
-            }
-
+            if (tween.Loops == -1) tween.Loops = 1;
             tween.Parent = this;
             _lastInsertTime = at;
             var item = new Item { Tween = tween, Start = at, End = at + tween.FullDuration };
@@ -411,9 +303,7 @@ namespace DG.Tweening
             return this;
         }
 
-        internal override void Startup()
-        {
-        }
+        internal override void Startup() { }
 
         internal override void Apply(int fromLoop, float fromPosition, int loop, float position)
         {
@@ -442,16 +332,11 @@ namespace DG.Tweening
         internal override void Deactivate()
         {
             base.Deactivate();
-            foreach (var item in _items)
-            {
-                item.Tween.Deactivate();
-            }
+            foreach (var item in _items) item.Tween.Deactivate();
         }
 
-        private float TimelineAt(int loop, float position)
-        {
-            return Duration > 0 ? Duration * DOTween.Evaluate(Ease, Played(loop, position) / Duration) : 0;
-        }
+        private float TimelineAt(int loop, float position) =>
+            Duration > 0 ? Duration * DOTween.Evaluate(Ease, Played(loop, position) / Duration) : 0;
 
         /// <summary>
         /// Moves the sequence's timeline from one time to another: every nested tween reached goes
@@ -465,16 +350,12 @@ namespace DG.Tweening
             {
                 var item = _items[forward ? n : _items.Count - 1 - n];
                 var reached = forward ? item.Start <= to && item.End >= from : item.Start <= from && item.End >= to;
-                if (!item.Tween.IsActive || !reached)
-                {
-                    continue;
-                }
-
+                if (!item.Tween.IsActive || !reached) continue;
                 if (item.Tween.IsTargetDestroyed)
                 {
                     // As DOTween does by default: the failed tween is dropped and the sequence goes
                     // on, unless it was the only tween and there is no callback.
-                    if (CountActiveItems() == 1 && OnCompleteCallback == null)
+                    if (_items.Count(i => i.Tween.IsActive) == 1 && OnCompleteCallback == null)
                     {
                         Deactivate();
                         return false;
@@ -485,27 +366,10 @@ namespace DG.Tweening
                 }
 
                 item.Tween.Goto(to - item.Start);
-                if (!IsActive)
-                {
-                    return false;
-                }
+                if (!IsActive) return false;
             }
 
             return true;
-        }
-
-        private int CountActiveItems()
-        {
-            var count = 0;
-            foreach (var item in _items)
-            {
-                if (item.Tween.IsActive)
-                {
-                    count++;
-                }
-            }
-
-            return count;
         }
     }
 
@@ -517,11 +381,7 @@ namespace DG.Tweening
     {
         public static void Kill(this Tween t, bool complete = false)
         {
-            if (t == null || !t.IsActive || t.Parent != null)
-            {
-                return;
-            }
-
+            if (t == null || !t.IsActive || t.Parent != null) return;
             t.DoKill(complete);
         }
 
@@ -530,21 +390,13 @@ namespace DG.Tweening
         /// </summary>
         public static void Rewind(this Tween t, bool includeDelay = true)
         {
-            if (t == null || !t.IsActive || t.Parent != null)
-            {
-                return;
-            }
-
+            if (t == null || !t.IsActive || t.Parent != null) return;
             t.DoRewind(includeDelay);
         }
 
         public static T Play<T>(this T t) where T : Tween
         {
-            if (t == null || !t.IsActive || t.Parent != null)
-            {
-                return t;
-            }
-
+            if (t == null || !t.IsActive || t.Parent != null) return t;
             t.IsPlaying = true;
             return t;
         }
@@ -557,11 +409,7 @@ namespace DG.Tweening
         /// </summary>
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
         {
-            if (t == null || !t.IsActive || t.IsLocked)
-            {
-                return t;
-            }
-
+            if (t == null || !t.IsActive || t.IsLocked) return t;
             t.Loops = loops < -1 ? -1 : loops == 0 ? 1 : loops;
             t.LoopType = loopType;
             return t;
@@ -569,33 +417,21 @@ namespace DG.Tweening
 
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {
-            if (t == null || !t.IsActive)
-            {
-                return t;
-            }
-
+            if (t == null || !t.IsActive) return t;
             t.Ease = ease;
             return t;
         }
 
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
-            if (t == null || !t.IsActive || t.IsLocked)
-            {
-                return t;
-            }
-
+            if (t == null || !t.IsActive || t.IsLocked) return t;
             t.Delay = delay;
             return t;
         }
 
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
-            if (t == null || !t.IsActive)
-            {
-                return t;
-            }
-
+            if (t == null || !t.IsActive) return t;
             t.OnCompleteCallback = action;
             return t;
         }
@@ -677,15 +513,9 @@ namespace DG.Tweening
         /// <summary>
         /// Kills this target's tweens that are not inside a sequence; returns how many.
         /// </summary>
-        public static int DOKill(this Component target, bool complete = false)
-        {
-            return DOTween.KillTarget(target, complete);
-        }
+        public static int DOKill(this Component target, bool complete = false) => DOTween.KillTarget(target, complete);
 
-        private static Color WithAlpha(Color color, float alpha)
-        {
-            return new Color(color.r, color.g, color.b, alpha);
-        }
+        private static Color WithAlpha(Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
 
         private static Vector3[] SamplePath(Vector3 start, Vector3[] waypoints, int resolution)
         {
@@ -715,32 +545,16 @@ namespace DG.Tweening
         private static Vector3 PointAlong(Vector3[] points, float fraction)
         {
             var total = 0f;
+            for (var i = 1; i < points.Length; i++) total += (points[i] - points[i - 1]).magnitude;
+            var left = Mathf.Clamp01(fraction) * total;
             for (var i = 1; i < points.Length; i++)
             {
-                total += Distance(points[i - 1], points[i]);
-            }
-
-            var left = Math.Max(0f, Math.Min(fraction, 1f)) * total;
-            for (var i = 1; i < points.Length; i++)
-            {
-                var length = Distance(points[i - 1], points[i]);
-                if (length > 0 && left <= length)
-                {
-                    return Vector3.LerpUnclamped(points[i - 1], points[i], left / length);
-                }
-
+                var length = (points[i] - points[i - 1]).magnitude;
+                if (length > 0 && left <= length) return Vector3.LerpUnclamped(points[i - 1], points[i], left / length);
                 left -= length;
             }
 
             return points[points.Length - 1];
-        }
-
-        private static float Distance(Vector3 a, Vector3 b)
-        {
-            float x = a.x - b.x;
-            float y = a.y - b.y;
-            float z = a.z - b.z;
-            return (float)Math.Sqrt(x * x + y * y + z * z);
         }
     }
 }

@@ -9,25 +9,17 @@ namespace Spine
 {
     public class TrackEntry
     {
-        internal readonly string AnimationName;
-        internal readonly bool Loop;
+        internal string AnimationName;
+        internal bool Loop;
         internal float Delay;
         internal float TrackTime;
         internal bool Completed;
         internal TrackEntry Next;
-
-        internal TrackEntry(string animationName, bool loop)
-        {
-            AnimationName = animationName;
-            Loop = loop;
-        }
     }
 
     public class AnimationState
     {
-        /// <summary>
-        /// Every animation lasts this long (seconds): there is no skeleton data.
-        /// </summary>
+        // Every animation lasts this long (seconds): there is no skeleton data.
         private const float AnimationDuration = 1f;
 
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
@@ -41,12 +33,8 @@ namespace Spine
         /// </summary>
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            var entry = new TrackEntry(animationName, loop);
-            while (_tracks.Count <= trackIndex)
-            {
-                _tracks.Add(null);
-            }
-
+            var entry = new TrackEntry { AnimationName = animationName, Loop = loop };
+            while (_tracks.Count <= trackIndex) _tracks.Add(null);
             _tracks[trackIndex] = entry;
             return entry;
         }
@@ -66,12 +54,8 @@ namespace Spine
                 return first;
             }
 
-            while (last.Next != null)
-            {
-                last = last.Next;
-            }
-
-            var entry = new TrackEntry(animationName, loop);
+            while (last.Next != null) last = last.Next;
+            var entry = new TrackEntry { AnimationName = animationName, Loop = loop };
             entry.Delay = delay > 0 ? delay : delay + AnimationDuration;
             last.Next = entry;
             return entry;
@@ -82,11 +66,7 @@ namespace Spine
             for (var i = 0; i < _tracks.Count; i++)
             {
                 var entry = _tracks[i];
-                if (entry == null)
-                {
-                    continue;
-                }
-
+                if (entry == null) continue;
                 entry.TrackTime += deltaTime;
                 while (true)
                 {
@@ -95,18 +75,11 @@ namespace Spine
                         entry.Completed = true;
                         RaiseComplete(entry);
                         // A callback may have changed this track.
-                        if (i >= _tracks.Count || _tracks[i] != entry)
-                        {
-                            break;
-                        }
+                        if (i >= _tracks.Count || _tracks[i] != entry) break;
                     }
 
                     var next = entry.Next;
-                    if (next == null || entry.TrackTime < next.Delay)
-                    {
-                        break;
-                    }
-
+                    if (next == null || entry.TrackTime < next.Delay) break;
                     next.TrackTime = entry.TrackTime - next.Delay;
                     _tracks[i] = next;
                     entry = next;
@@ -114,9 +87,7 @@ namespace Spine
             }
         }
 
-        /// <summary>
-        /// Back to a new state: no tracks, no listeners.
-        /// </summary>
+        // Back to a new state: no tracks, no listeners.
         internal void Reset()
         {
             _tracks.Clear();
@@ -125,11 +96,7 @@ namespace Spine
 
         private void RaiseComplete(TrackEntry entry)
         {
-            if (Complete == null)
-            {
-                return;
-            }
-
+            if (Complete == null) return;
             foreach (TrackEntryDelegate handler in Complete.GetInvocationList())
             {
                 try
@@ -174,10 +141,7 @@ namespace Spine.Unity
             }
         }
 
-        public Spine.AnimationState AnimationState
-        {
-            get { return state; }
-        }
+        public Spine.AnimationState AnimationState => state;
 
         /// <summary>
         /// With overwrite (or on first use) the state starts over, playing AnimationName on track
@@ -185,16 +149,9 @@ namespace Spine.Unity
         /// </summary>
         public void Initialize(bool overwrite)
         {
-            if (_state != null && !overwrite)
-            {
-                return;
-            }
-
+            if (_state != null && !overwrite) return;
             state.Reset();
-            if (!string.IsNullOrEmpty(AnimationName))
-            {
-                state.SetAnimation(0, AnimationName, loop);
-            }
+            if (!string.IsNullOrEmpty(AnimationName)) state.SetAnimation(0, AnimationName, loop);
         }
 
         /// <summary>
@@ -205,34 +162,21 @@ namespace Spine.Unity
             _instances.RemoveAll(s => s == null);
             foreach (var skeleton in _instances.ToArray())
             {
-                if (skeleton != null && skeleton._state != null && skeleton.gameObject.activeInHierarchy)
-                {
-                    skeleton._state.Update(deltaTime);
-                }
+                if (skeleton != null && skeleton.gameObject.activeInHierarchy) skeleton._state.Update(deltaTime);
             }
         }
 
-        /// <summary>
-        /// Engine hook: forgets every skeleton (engine reset).
-        /// </summary>
+        // Engine hook: forgets every skeleton (engine reset).
         internal static void ClearAll()
         {
-            foreach (var skeleton in _instances)
-            {
-                skeleton._state = null;
-            }
-
+            foreach (var skeleton in _instances) skeleton._state = null;
             _instances.Clear();
         }
     }
 
     public class SkeletonGraphic : MonoBehaviour
     {
-        /// <summary>
-        /// Restarts the UI skeleton's animation; nothing is drawn, so nothing changes.
-        /// </summary>
-        public void Initialize(bool overwrite)
-        {
-        }
+        // Would rebuild the UI skeleton; nothing is drawn, so nothing changes.
+        public void Initialize(bool overwrite) { }
     }
 }
