@@ -91,7 +91,6 @@ public static class MainScene
         var canvas = Node("Canvas", scene, typeof(RectTransform), typeof(Canvas));
         var ui = canvas.AddComponent<UICanvasController>();
         Set(game, "canvasController", ui);
-        game.defaultCanvas = canvas;
         game.BackGround = Ui("BackGround", canvas, 540, 960, typeof(Image));
         game.BackGroundNew = Ui("BackGroundNew", canvas, 540, 960, typeof(Image));
         game.BackGroundNew.SetActive(false);
@@ -108,6 +107,7 @@ public static class MainScene
         game.crateUI = Ui("crateUI", canvas, 540, 300);
         game.FilledCrate = Ui("FilledCrate", game.crateUI, 0, 0, typeof(Image)).GetComponent<Image>();
         game.full = Ui("full", game.crateUI, 0, 60);
+        game.full.SetActive(false);
 
         ui.CatShopButton = Button("CatShopButton", canvas, 140, 150, game.OpenCatShop);
         Ui("CatShopSkeleton", ui.CatShopButton.gameObject, 0, 0, typeof(SkeletonGraphic));
@@ -143,7 +143,6 @@ public static class MainScene
         game.Tutorial.Hand = Ui("Hand", tutorial, 0, 0, typeof(Image)).transform;
         game.Tutorial.BlinkImage = Ui("Blink", game.Tutorial.Hand.gameObject, 0, 0, typeof(Image)).GetComponent<Image>();
         game.Tutor = tutorial;
-        game.TutorCanvas = tutorial.GetComponent<Canvas>();
         tutorial.SetActive(false);
 
         game.Popup = Popup("Popup", canvas, game);
@@ -347,7 +346,7 @@ public static class MainScene
         var crate = Node("Crate", _prefabs, typeof(Crate), typeof(BoxCollider2D));
         crate.tag = "crate";
         Node("CrateSpine", crate.transform, typeof(SkeletonAnimation), typeof(MeshRenderer));
-        game.SpineCrate = game.CratePrefab = crate;
+        game.SpineCrate = crate;
 
         var coin = Ui("Coin", _prefabs.gameObject, 0, 0, typeof(Image));
         Label("CoinText", coin, 0, 0);

@@ -183,9 +183,9 @@ public class CatShopPopup : MonoBehaviour
             _shopElements[_catLevel].gameObject.transform.SetParent(Grid.transform);
             _shopElements[_catLevel].gameObject.SetActive(true);
 
-            _shopElements[_catLevel].SetAcetiveFree();
-
             FillFieldsForCat(_shopElements[_catLevel], BaseProfile.instance.GetCatPurchased(_catLevel + 1), _catLevel + 1);
+
+            _shopElements[_catLevel].SetAcetiveFree();
             for (int i = 0; i < transArray.Length; i++)
             {
                 if (i != _catLevel)

@@ -398,6 +398,10 @@ public class GameController : MonoBehaviour
         {
             RessurectCatAtLevel(i, BaseProfile.instance.GetCatAtGame(i + 1));
         }
+        for (var i = 0; i < CatSprites.Length; i++)
+        {
+            RessurectCrateAtLevel(i, BaseProfile.instance.GetCrateAtGame(i + 1));
+        }
         //By timePassed
         long timestamp = BaseProfile.instance.lastCrateGeneratedTimestamp;
         long currTime = GetCurrentTime();
@@ -420,10 +424,6 @@ public class GameController : MonoBehaviour
             // period of 8 s and 21 s away gives 2 crates, and 8 - 21 % 8 = 3 s remain on the
             // timer.
             _crateAppearTime = _crateTimeFull - (currTime - timestamp) % (int)_crateTimeFull;
-        }
-        for (var i = 0; i < CatSprites.Length; i++)
-        {
-            RessurectCrateAtLevel(i, BaseProfile.instance.GetCrateAtGame(i + 1));
         }
     }
 
@@ -1099,6 +1099,7 @@ public class GameController : MonoBehaviour
                 for (int i = 0; i < CatSprites.Length; i++)
                 {
                     BaseProfile.instance.SetCatAtGame(i + 1, 0);
+                    BaseProfile.instance.SetCrateAtGame(i + 1, 0);
                     BaseProfile.instance.SetCatPurchased(i + 1, 0);
                 }
 

@@ -35,7 +35,7 @@ public static class Player
     }
 
     /// <summary>
-    /// A save past the tutorial, with its one level 0 cat and its crate, started again.
+    /// A save past the tutorial, with its one level 0 cat, started again.
     /// </summary>
     public static void StartPlaying()
     {
