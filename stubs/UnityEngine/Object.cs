@@ -76,7 +76,6 @@ namespace UnityEngine
         internal bool _activeSelf = true;
 
         public string tag = "Untagged";
-        public int layer;
         public Transform transform { get; private set; }
 
         public GameObject() : this("New Game Object")
@@ -272,11 +271,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) routine.Done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this);
         }
 
         public void Invoke(string methodName, float time)

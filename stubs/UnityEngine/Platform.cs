@@ -52,8 +52,6 @@ namespace UnityEngine
             Values[key] = JsonSerializer.SerializeToElement(value);
         }
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : defaultValue;
 
@@ -66,11 +64,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-        }
 
         public static void Save()
         {

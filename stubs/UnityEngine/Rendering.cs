@@ -38,7 +38,6 @@ namespace UnityEngine
         /// Each renderer gets its own material instance on first use, as Unity's materials does.
         /// </summary>
         public Material[] materials => _materials ?? (_materials = new[] { new Material() });
-        public Material material => materials[0];
     }
 
     public class SpriteRenderer : Renderer
@@ -77,11 +76,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
             _pixels = new Color[width * height];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            _pixels[y * width + x] = color;
         }
 
         /// <summary>
