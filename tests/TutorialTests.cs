@@ -15,6 +15,13 @@ public class TutorialTests
         var crate = Assert.Single(Player.Crates());
         Assert.Equal(crate.DropPoint, crate.transform.position.y, 3);
         Assert.True(Player.Game.Tutorial.gameObject.activeSelf);
+        var blink = Player.Game.Tutorial.BlinkImage;
+        var alphas = Enumerable.Range(0, 20).Select(i =>
+        {
+            Engine.Step();
+            return blink.color.a;
+        }).ToArray();
+        Assert.True(alphas.Max() > 0.8f);
         Assert.Null(GameObject.Find("CatShopButton"));
         Assert.Equal(0, Player.Profile.firstLaunch);
     }
