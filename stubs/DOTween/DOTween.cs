@@ -466,37 +466,21 @@ namespace DG.Tweening
         public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration)
         {
             var start = Vector2.zero;
-            return new Tweener(target, duration, () => start = target.anchoredPosition, f =>
-                target.anchoredPosition = new Vector2(start.x + (endValue.x - start.x) * f, start.y + (endValue.y - start.y) * f));
+            return new Tweener(target, duration, () => start = target.anchoredPosition,
+                f => target.anchoredPosition = Vector2.LerpUnclamped(start, endValue, f));
         }
 
-        public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration)
-        {
-            var start = Color.white;
-            return new Tweener(target, duration, () => start = target.color,
-                f => target.color = Color.LerpUnclamped(start, endValue, f));
-        }
+        public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration) =>
+            ToColor(target, () => target.color, c => target.color = c, endValue, duration);
 
-        public static Tweener DOColor(this Graphic target, Color endValue, float duration)
-        {
-            var start = Color.white;
-            return new Tweener(target, duration, () => start = target.color,
-                f => target.color = Color.LerpUnclamped(start, endValue, f));
-        }
+        public static Tweener DOColor(this Graphic target, Color endValue, float duration) =>
+            ToColor(target, () => target.color, c => target.color = c, endValue, duration);
 
-        public static Tweener DOFade(this Graphic target, float endValue, float duration)
-        {
-            var start = 0f;
-            return new Tweener(target, duration, () => start = target.color.a,
-                f => target.color = WithAlpha(target.color, start + (endValue - start) * f));
-        }
+        public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
+            ToAlpha(target, () => target.color, c => target.color = c, endValue, duration);
 
-        public static Tweener DOFade(this Material target, float endValue, float duration)
-        {
-            var start = 0f;
-            return new Tweener(target, duration, () => start = target.color.a,
-                f => target.color = WithAlpha(target.color, start + (endValue - start) * f));
-        }
+        public static Tweener DOFade(this Material target, float endValue, float duration) =>
+            ToAlpha(target, () => target.color, c => target.color = c, endValue, duration);
 
         /// <summary>
         /// Moves from the current position through the waypoints along a Catmull-Rom curve, each
@@ -515,7 +499,21 @@ namespace DG.Tweening
         /// </summary>
         public static int DOKill(this Component target, bool complete = false) => DOTween.KillTarget(target, complete);
 
-        private static Color WithAlpha(Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
+        private static Tweener ToColor(UnityEngine.Object target, Func<Color> get, Action<Color> set, Color endValue, float duration)
+        {
+            var start = Color.white;
+            return new Tweener(target, duration, () => start = get(), f => set(Color.LerpUnclamped(start, endValue, f)));
+        }
+
+        private static Tweener ToAlpha(UnityEngine.Object target, Func<Color> get, Action<Color> set, float endValue, float duration)
+        {
+            var start = 0f;
+            return new Tweener(target, duration, () => start = get().a, f =>
+            {
+                var color = get();
+                set(new Color(color.r, color.g, color.b, start + (endValue - start) * f));
+            });
+        }
 
         private static Vector3[] SamplePath(Vector3 start, Vector3[] waypoints, int resolution)
         {
