@@ -416,7 +416,7 @@ public class GameController : MonoBehaviour
             for (var i = 0; i < crates; i++)
             {
                     if (CanCreateCatForLayer(layer))
-                        SpawnCrate(BaseProfile.instance.upd4lvl, true);
+                        SpawnCrate(BaseProfile.instance.upd4lvl);
                     else
                         break;
             }

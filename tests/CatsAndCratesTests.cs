@@ -40,6 +40,11 @@ public class CatsAndCratesTests
         Assert.Single(Player.Cats(2));
         Assert.Equal(2 + 3, Player.Crates().Length);
         Assert.InRange(Player.Profile.coins, 600 * 4, 601 * 4);
+
+        Player.Do("wait 1");
+        Player.Tap(Player.Crates()[4]);
+        Player.Restart();
+        Assert.Equal(4, Player.Crates().Length);
     }
 
     [Theory]

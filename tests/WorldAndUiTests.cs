@@ -191,6 +191,7 @@ public class WorldAndUiTests
 
         Assert.True(closest < 1f);
         Assert.All(sparks, s => Assert.True(s == null));
+        Assert.True(GameObject.Find("Sparks") == null);
         Assert.True(largest > 1.15f);
         Assert.Equal(1, button.localScale.x, 3);
     }
