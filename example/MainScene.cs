@@ -317,7 +317,6 @@ public static class MainScene
         var ads = shop.AddComponent<UnityAdsReward>();
         ads.gamecontroller = game;
         ads.upgShopPopup = popup;
-        Button("MultiplierBuy", shop, -200, -300, () => popup.SucessUpg2(true));
         Button("MultiplierAd", shop, 200, -300, () => ads.ShowRewardedAd(1));
         game.closeUpgradeShopButton = Button("UpgradeClose", shop, 0, -500, game.CloseUpgradeShop).gameObject;
     }

@@ -19,7 +19,6 @@ public class UpgradeShopPopup : MonoBehaviour
     public Text[] TitleTexts;
     public Text[] ProgressTexts;
     public Text[] PriceTexts;
-    public int MultiplierCrystalPrice = 5;
 
     /// <summary>
     /// The first upgrade's price, where the tutorial hand points.
@@ -67,23 +66,10 @@ public class UpgradeShopPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Turns the x2 coin multiplier on for MultiplierSeconds from now. A paid one first takes
-    /// MultiplierCrystalPrice crystals, and grants nothing when they are missing.
+    /// Turns the x2 coin multiplier on for MultiplierSeconds from now.
     /// </summary>
     public void SucessUpg2(bool paid)
     {
-        if (paid)
-        {
-            if (BaseProfile.instance.crystalls < MultiplierCrystalPrice)
-            {
-                GameController.Popup.Show(Localizator.s("not_enough_crystals_buy"));
-                return;
-            }
-
-            BaseProfile.instance.crystalls -= MultiplierCrystalPrice;
-            GameController.SetScore();
-        }
-
         MultiplierTimer.EndTime = GameController.GetCurrentTime() + MultiplierSeconds;
         TurnMultiplierOn();
     }
