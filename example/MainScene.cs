@@ -3,6 +3,7 @@
 // root, and each button's onClick wired to the handler it is meant for.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -19,8 +20,12 @@ public static class MainScene
 
     public static GameController Game;
     public static readonly List<GameObject> Popups = new List<GameObject>();
+    public const string ShareText = "My cats are evolving!";
 
-    private static Transform _prefabs;
+    /// <summary>
+    /// The root of the prefabs, which are not in the scene.
+    /// </summary>
+    public static Transform Prefabs { get; private set; }
 
     /// <summary>
     /// Resets the engine, builds the scene on the save folder and runs its first frame. Random is
@@ -31,7 +36,7 @@ public static class MainScene
         Engine.Reset();
         UnityEngine.Random.InitState(1);
         Popups.Clear();
-        Application.persistentDataPath = saveFolder;
+        Application.persistentDataPath = Directory.CreateDirectory(saveFolder).FullName;
         Screen.SetResolution(1080, 1920, true);
         var scene = new GameObject("Scene");
         scene.SetActive(false);
@@ -53,8 +58,8 @@ public static class MainScene
 
     private static void Build(Transform scene)
     {
-        _prefabs = Node("Prefabs", null).transform;
-        _prefabs.gameObject.SetActive(false);
+        Prefabs = Node("Prefabs", null).transform;
+        Prefabs.gameObject.SetActive(false);
         var catSprites = Enumerable.Range(1, CatCount).Select(i => new Sprite { name = "cat" + i }).ToArray();
 
         var camera = Node("Main Camera", scene, typeof(Camera), typeof(BlurOptimized));
@@ -93,6 +98,7 @@ public static class MainScene
         Set(game, "canvasController", ui);
         game.BackGround = Ui("BackGround", canvas, 540, 960, typeof(Image));
         game.BackGroundNew = Ui("BackGroundNew", canvas, 540, 960, typeof(Image));
+        game.BackGround.GetComponent<Image>().sprite = game.BackGroundNew.GetComponent<Image>().sprite = game.Backgrounds[0];
         game.BackGroundNew.SetActive(false);
         game.GameAreaBounds = (RectTransform)Ui("GameArea", canvas, 540, 1110).transform;
         game.GameAreaBounds.sizeDelta = new Vector2(1000, 1080);
@@ -134,7 +140,7 @@ public static class MainScene
         game.SaleButton.SetActive(false);
         game.MagnetoTimer = Ui("MagnetoTimer", canvas, 80, 1300, typeof(Text));
         game.MagnetoTimer.SetActive(false);
-        Button("ShareButton", canvas, 1000, 1400, () => share.Share("My cats are evolving!"));
+        Button("ShareButton", canvas, 1000, 1400, () => share.Share(ShareText));
         BuildWorldButtons(game, ui, canvas);
 
         var tutorial = Ui("Tutorial", canvas, 0, 0, typeof(Canvas));
@@ -243,14 +249,15 @@ public static class MainScene
         ui.SettingsPopup.GameController = game;
         Button("SoundToggle", settings, 0, 100, ui.SettingsPopup.ToggleSound);
         Button("MusicToggle", settings, 0, 0, ui.SettingsPopup.ToggleMusic);
-        Ui("SliderLabel", settings, 0, -100, typeof(Text), typeof(ShowSliderValue));
+        var sliderLabel = Ui("SliderLabel", settings, 0, -100, typeof(Text), typeof(ShowSliderValue)).GetComponent<ShowSliderValue>();
+        Ui("Slider", settings, 0, -200, typeof(Slider)).GetComponent<Slider>().onValueChanged.AddListener(sliderLabel.UpdateLabel);
         Button("SettingsClose", settings, 0, -400, ui.SettingsPopup.Close);
 
         var wiki = PopupRoot("Wiki", canvas);
         ui.Wiki = wiki.AddComponent<WikiController>();
         ui.Wiki.GameController = game;
         ui.Wiki.Container = Ui("WikiGrid", wiki, 0, 0).transform;
-        ui.Wiki.EntryPrefab = Ui("WikiEntry", _prefabs.gameObject, 0, 0, typeof(Image));
+        ui.Wiki.EntryPrefab = Ui("WikiEntry", Prefabs.gameObject, 0, 0, typeof(Image));
         Label("WikiEntryName", ui.Wiki.EntryPrefab, 0, -60);
         Button("WikiClose", wiki, 0, -400, ui.Wiki.Close);
     }
@@ -333,7 +340,7 @@ public static class MainScene
 
     private static void BuildPrefabs(GameController game)
     {
-        var cat = Node("Cat", _prefabs, typeof(Cat));
+        var cat = Node("Cat", Prefabs, typeof(Cat));
         cat.tag = "cat";
         Node("Body", cat.transform, typeof(SpriteRenderer));
         Node("Outline", cat.transform, typeof(SpriteRenderer));
@@ -342,25 +349,25 @@ public static class MainScene
         cat.GetComponent<Cat>().CatLevelLabel = label.GetComponent<TextMesh>();
         game.CatPrefab = cat;
 
-        var crate = Node("Crate", _prefabs, typeof(Crate), typeof(BoxCollider2D));
+        var crate = Node("Crate", Prefabs, typeof(Crate), typeof(BoxCollider2D));
         crate.tag = "crate";
         Node("CrateSpine", crate.transform, typeof(SkeletonAnimation), typeof(MeshRenderer));
         game.SpineCrate = crate;
 
-        var coin = Ui("Coin", _prefabs.gameObject, 0, 0, typeof(Image));
+        var coin = Ui("Coin", Prefabs.gameObject, 0, 0, typeof(Image));
         Label("CoinText", coin, 0, 0);
-        var fish = Node("Fish", _prefabs, typeof(Fish), typeof(SkeletonAnimation));
+        var fish = Node("Fish", Prefabs, typeof(Fish), typeof(SkeletonAnimation));
         fish.GetComponent<Fish>().Coin = coin;
         Node("FishMesh", fish.transform, typeof(MeshRenderer));
         game.Fish = fish;
 
-        var poof = Node("Poof", _prefabs, typeof(poof), typeof(SkeletonAnimation));
+        var poof = Node("Poof", Prefabs, typeof(poof), typeof(SkeletonAnimation));
         var sparks = Node("Sparks", poof.transform, typeof(SparkCtrl));
         for (var i = 0; i < 3; i++) Node("Spark", sparks.transform, typeof(Spark), typeof(SpriteRenderer));
         game.poof = poof;
 
-        game.BubbleCat = Node("BubbleCat", _prefabs, typeof(SpriteRenderer), typeof(BubbleCatController)).GetComponent<BubbleCatController>();
-        game.wavePrefab = Node("Wave", _prefabs, typeof(SpriteRenderer), typeof(MagnetoWaveController)).GetComponent<MagnetoWaveController>();
+        game.BubbleCat = Node("BubbleCat", Prefabs, typeof(SpriteRenderer), typeof(BubbleCatController)).GetComponent<BubbleCatController>();
+        game.wavePrefab = Node("Wave", Prefabs, typeof(SpriteRenderer), typeof(MagnetoWaveController)).GetComponent<MagnetoWaveController>();
     }
 
     /// <summary>

@@ -62,6 +62,15 @@ public static class Program
             case "show":
                 Show(output);
                 break;
+            case "look":
+                Look(string.Join(" ", words.Skip(1)), output);
+                break;
+            case "slide":
+                Slide(words[1], numbers[1], output);
+                break;
+            case "share":
+                Share(words[1], string.Join(" ", words.Skip(2)));
+                break;
             case "quit":
                 Engine.Quit();
                 return false;
@@ -104,6 +113,68 @@ public static class Program
         button.onClick.Invoke();
         Engine.Step();
     }
+
+    /// <summary>
+    /// Moves the slider of the active object name to value, as a drag on it would.
+    /// </summary>
+    private static void Slide(string name, float value, TextWriter output)
+    {
+        var target = GameObject.Find(name);
+        var slider = target != null ? target.GetComponent<Slider>() : null;
+        if (slider == null || !slider.isActiveAndEnabled)
+        {
+            output.WriteLine("no slider " + name);
+            return;
+        }
+        slider.value = value;
+        Engine.Step();
+    }
+
+    /// <summary>
+    /// Shares the game's text with the file at path ("share file PATH") or with a blank picture
+    /// ("share picture").
+    /// </summary>
+    private static void Share(string what, string path)
+    {
+        var share = UnityEngine.Object.FindObjectOfType<ShareController>();
+        if (what == "file") share.ShareWithPath(MainScene.ShareText, path);
+        else share.ShareWithTexture(MainScene.ShareText, new Texture2D(256, 256));
+        Engine.Step();
+    }
+
+    /// <summary>
+    /// One line for every object called name in the scene, active or hidden: its screen point and
+    /// what a player sees of it.
+    /// </summary>
+    private static void Look(string name, TextWriter output)
+    {
+        foreach (var transform in UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.name == name && !IsPrefab(t)))
+        {
+            var go = transform.gameObject;
+            var point = go.GetComponent<RectTransform>() != null ? (Vector2)transform.position : MainScene.TapPoint(go);
+            var line = string.Format("{0}: {1} at {2}", name, go.activeInHierarchy ? "active" : "hidden", point);
+            var text = go.GetComponent<Text>();
+            if (text != null) line += " text \"" + text.text + "\"";
+            var image = go.GetComponent<Image>();
+            var sprite = go.GetComponent<SpriteRenderer>();
+            if (image != null) line += string.Format(" sprite {0} fill {1} alpha {2}", Name(image.sprite), image.fillAmount, image.color.a);
+            if (sprite != null) line += string.Format(" sprite {0} alpha {1}", Name(sprite.sprite), sprite.color.a);
+            var audio = go.GetComponent<AudioSource>();
+            if (audio != null) line += " mute " + audio.mute;
+            output.WriteLine(line);
+        }
+    }
+
+    private static bool IsPrefab(Transform transform)
+    {
+        for (; transform != null; transform = transform.parent)
+        {
+            if (transform == MainScene.Prefabs) return true;
+        }
+        return false;
+    }
+
+    private static string Name(Sprite sprite) => sprite != null ? sprite.name : "none";
 
     private static void Show(TextWriter output)
     {

@@ -39,6 +39,7 @@ public class WorldAndUiTests
         var cat0 = Player.Cats(0)[0];
         var cat6 = Player.Cats(6)[0];
         Assert.True(cat6.IsHided);
+        Assert.StartsWith("BackGround: active at (540.00, 960.00) sprite world1 ", Player.Do("look BackGround"));
 
         Player.Do("click World2");
         Assert.True(cat6.IsHided);
@@ -282,24 +283,22 @@ public class WorldAndUiTests
         Player.StartPlaying();
         var path = Path.Combine(Player.Folder, "picture.png");
         if (exists) File.WriteAllBytes(path, new byte[] { 1 });
-        UnityEngine.Object.FindObjectOfType<ShareController>().ShareWithPath("look", path);
-        Player.Do("wait 0.1");
+        var output = Player.Do("share file " + path, "show");
 
-        var intent = Assert.Single(AndroidJavaObject.StartedActivities);
-        Assert.Equal(exists, intent.Describe().Contains("putExtra(android.content.Intent.EXTRA_STREAM, android.net.Uri)"));
+        Assert.Single(AndroidJavaObject.StartedActivities);
+        Assert.Equal(exists, output.Contains("putExtra(android.content.Intent.EXTRA_STREAM, android.net.Uri(java.io.File(" + path + ")))"));
     }
 
     [Fact]
     public void ShareWithTextureSavesAPngAndSharesIt()
     {
         Player.StartPlaying();
-        UnityEngine.Object.FindObjectOfType<ShareController>().ShareWithTexture("look", new Texture2D(4, 4));
-        Player.Do("wait 0.1");
+        var output = Player.Do("share picture", "show");
 
         var file = Assert.Single(Directory.GetFiles(Player.Folder, "s_*.png"));
         Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(file).Take(4).ToArray());
-        var intent = Assert.Single(AndroidJavaObject.StartedActivities);
-        Assert.Contains("EXTRA_STREAM", intent.Describe());
+        Assert.Single(AndroidJavaObject.StartedActivities);
+        Assert.Contains("EXTRA_STREAM, android.net.Uri(java.io.File(" + file + "))", output);
     }
 
     [Fact]
@@ -344,10 +343,8 @@ public class WorldAndUiTests
     public void SliderLabelShowsThePercent()
     {
         Player.StartPlaying();
-        Player.Do("click SettingsButton");
-        var label = GameObject.Find("SliderLabel");
-        label.GetComponent<ShowSliderValue>().UpdateLabel(0.456f);
+        var output = Player.Do("click SettingsButton", "slide Slider 0.456", "look SliderLabel");
 
-        Assert.Equal("46%", label.GetComponent<Text>().text);
+        Assert.Contains("SliderLabel: active at (540.00, 860.00) text \"46%\"", output);
     }
 }

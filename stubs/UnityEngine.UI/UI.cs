@@ -36,6 +36,26 @@ namespace UnityEngine.Events
             return copy;
         }
     }
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent<T0>
+    {
+        private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            _listeners.Add(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var listener in _listeners.ToArray())
+            {
+                listener(arg0);
+            }
+        }
+    }
 }
 
 namespace UnityEngine.SceneManagement
@@ -87,5 +107,29 @@ namespace UnityEngine.UI
     public class ScrollRect : Behaviour
     {
         public bool vertical = true;
+    }
+
+    /// <summary>
+    /// Setting value to a new value calls onValueChanged's listeners with it.
+    /// </summary>
+    public class Slider : Behaviour
+    {
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        public SliderEvent onValueChanged = new SliderEvent();
+        private float _value;
+
+        public float value
+        {
+            get { return _value; }
+            set
+            {
+                if (_value == value) return;
+                _value = value;
+                onValueChanged.Invoke(value);
+            }
+        }
     }
 }

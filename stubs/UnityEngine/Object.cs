@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -65,6 +66,11 @@ namespace UnityEngine
                 if (c is T t && c.gameObject.activeInHierarchy) return t;
             }
             return null;
+        }
+
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
+        {
+            return Engine.LiveComponents().OfType<T>().Where(t => includeInactive || GetGameObject(t).activeInHierarchy).ToArray();
         }
 
         internal static GameObject GetGameObject(Object o) => o as GameObject ?? (o as Component)?.gameObject;

@@ -131,7 +131,16 @@ namespace UnityEngine
         }
 
         public string Describe() =>
-            ClassName + ": " + string.Join("; ", Calls.Select(c => c.Key + "(" + string.Join(", ", c.Value.Select(a => a is AndroidJavaObject o ? o.ClassName : Convert.ToString(a))) + ")"));
+            ClassName + ": " + string.Join("; ", Calls.Select(c => c.Key + "(" + string.Join(", ", c.Value.Select(Describe)) + ")"));
+
+        /// <summary>
+        /// An object argument reads as its class with the arguments it was made from, so a
+        /// shared file's Uri names its path.
+        /// </summary>
+        private static string Describe(object argument) =>
+            argument is AndroidJavaObject o
+                ? o.ClassName + (o.Arguments.Length > 0 ? "(" + string.Join(", ", o.Arguments.Select(Describe)) + ")" : string.Empty)
+                : Convert.ToString(argument);
     }
 
     public class AndroidJavaClass : AndroidJavaObject
