@@ -103,9 +103,8 @@ public static class Program
     /// </summary>
     private static void Click(string name, TextWriter output)
     {
-        var target = GameObject.Find(name);
-        var button = target != null ? target.GetComponent<Button>() : null;
-        if (button == null || !button.isActiveAndEnabled || !button.interactable)
+        var button = Active<Button>(name);
+        if (button == null || !button.interactable)
         {
             output.WriteLine("no button " + name);
             return;
@@ -119,15 +118,24 @@ public static class Program
     /// </summary>
     private static void Slide(string name, float value, TextWriter output)
     {
-        var target = GameObject.Find(name);
-        var slider = target != null ? target.GetComponent<Slider>() : null;
-        if (slider == null || !slider.isActiveAndEnabled)
+        var slider = Active<Slider>(name);
+        if (slider == null)
         {
             output.WriteLine("no slider " + name);
             return;
         }
         slider.value = value;
         Engine.Step();
+    }
+
+    /// <summary>
+    /// The active and enabled T of the active object name, or null.
+    /// </summary>
+    private static T Active<T>(string name) where T : Behaviour
+    {
+        var target = GameObject.Find(name);
+        var component = target != null ? target.GetComponent<T>() : null;
+        return component != null && component.isActiveAndEnabled ? component : null;
     }
 
     /// <summary>
