@@ -444,12 +444,13 @@ public class Cat : MonoBehaviour
     }
 
     /// <summary>
-    /// Turns off normal behaviour and the collider, so the cat cannot be picked up while it glides
-    /// to pos.
+    /// Turns off normal behaviour and the collider, and marks the cat as merging, so it cannot be
+    /// picked up or merged with another cat while it glides to pos.
     /// </summary>
     public void ForceMove(Vector3 pos, Action onComplete = null)
     {
         _forceMove = true;
+        IsStartMerging = true;
         _forceMovePosition = pos;
         _onForceMoveComplete = onComplete;
         SetReady(false);

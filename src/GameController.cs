@@ -1480,8 +1480,9 @@ public class GameController : MonoBehaviour
     {
         for (var i = 0; i < _cats.Count; i++)
         {
-            // Skips the dropped cat itself so it cannot merge with its own entry.
-            if (ReferenceEquals(_cats[i], cat)) continue;
+            // Skips the dropped cat itself so it cannot merge with its own entry, and cats already
+            // bound for a merge.
+            if (ReferenceEquals(_cats[i], cat) || _cats[i].IsStartMerging) continue;
             if (_cats[i].CatLevel == cat.CatLevel)
             {
                 // Squared distance under 1 means the cats are less than one world unit apart.

@@ -110,6 +110,11 @@ public class ShopTests
         Assert.Equal("The box is full! Merge some cats first", PopupText());
         Assert.Equal(0, Player.Profile.GetCatPurchased(1));
         Assert.Equal(16, Player.Cats(0).Length);
+
+        Player.Do("click PopupOk", "click BuyAd1");
+        Assert.True(Shown("Popup"));
+        Assert.Equal(1, Player.Profile.allowedAdsCatCount);
+        Assert.Equal(16, Player.Cats(0).Length);
     }
 
     [Fact]
@@ -267,6 +272,31 @@ public class ShopTests
 
         Assert.Single(Player.Cats(0));
         Assert.Equal(4, Player.Cats(1).Length);
+    }
+
+    [Fact]
+    public void MagnetPairCannotBeTakenIntoAnotherMergeWhileItGlides()
+    {
+        StartWith(3, 0, 0);
+        Player.Profile.coins = 1000;
+        Player.Do("click UpgradeShopButton", "click UpgradeBuy4", "click UpgradeClose");
+        var cats = Player.Cats(0);
+        var spots = new[] { "150 1550", "930 1550", "540 650" };
+        for (var i = 0; i < 3; i++)
+        {
+            var p = MainScene.TapPoint(cats[i].gameObject);
+            Player.Do(string.Format("drag {0} {1} {2}", p.x, p.y, spots[i]));
+        }
+
+        // The first two cats glide together; meanwhile the second is dragged onto the third, and
+        // the third onto the first.
+        Player.Do("click MagnetoButton");
+        Player.Drag(cats[1], cats[2]);
+        Player.Drag(cats[2], cats[0]);
+        Player.Do("wait 2");
+
+        Assert.Single(Player.Cats(0));
+        Assert.Single(Player.Cats(1));
     }
 
     [Fact]
