@@ -272,6 +272,11 @@ public class CatShopPopup : MonoBehaviour
 
     public void BuyAdCat(int lvl)
     {
+        if (!CheckBuyPossibility(Mathf.FloorToInt(lvl / 6f)))
+        {
+            Popup.Show(Localizator.s("box_full", SystemLanguage.Unknown));
+            return;
+        }
         // Decremented before the ad result is known, so a false result still uses one up.
         BaseProfile.instance.allowedAdsCatCount -= 1;
         DordevelLocator.getPlugin().ShowRewardedVideoAd((result) =>
