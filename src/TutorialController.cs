@@ -146,6 +146,7 @@ public class TutorialController : MonoBehaviour
 	private void OnDestroy()
 	{
 		StopBlink();
+		StopMove();
 
 		if (_cycleSequence != null)
 		{

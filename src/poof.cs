@@ -12,15 +12,16 @@ public class poof : MonoBehaviour
     {
         GameController = GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>();
         _parentToObjects = GameObject.FindGameObjectWithTag("ParentToObjects");
+        Sparks = transform.GetChild(0).gameObject;
     }
 
     /// <summary>
     /// Sparks is moved under the shared object parent each time this is enabled, then flies to the
-    /// progress button; _parentToObjects is set in Awake, which runs before the first OnEnable.
+    /// progress button; Sparks and _parentToObjects are set in Awake, which runs before the first
+    /// OnEnable, so a later enable finds the same Sparks though it is no longer a child.
     /// </summary>
     private void OnEnable()
     {
-        Sparks = transform.GetChild(0).gameObject;
         Sparks.transform.SetParent(_parentToObjects.transform);
         _sparkCoroutine = StartCoroutine(SparksMove());
     }
