@@ -62,7 +62,7 @@ public class CatShopPopup : MonoBehaviour
     /// Element index equals cat id. A skipped child does not advance num, so once one child is
     /// hidden every later child is hidden too.
     /// </summary>
-    private void LoadInfo(int _catNumber)
+    private void LoadInfo(int catLevel)
     {
         List<ShopElem> shopElements = new List<ShopElem>();
         int num = 0;
@@ -90,8 +90,8 @@ public class CatShopPopup : MonoBehaviour
             ShopElem shopElem = tr.GetComponent<ShopElem>();
             shopElements.Add(shopElem);
             shopElem.GetLogo().sprite = GameController.CatSprites[num];
-            string _name = GameController.CatSprites[num].name;
-            shopElem.GetTitle().text = Localizator.s(_name.ToLower(), SystemLanguage.Unknown);
+            string catName = GameController.CatSprites[num].name;
+            shopElem.GetTitle().text = Localizator.s(catName.ToLower(), SystemLanguage.Unknown);
             shopElem.SetAcetiveBuy();
             // Listeners are cleared first because this runs on every refresh; otherwise one click
             // would buy several times.
@@ -129,7 +129,7 @@ public class CatShopPopup : MonoBehaviour
     {
         // The ad cat id is one-based. 0 when no ad purchases remain, which matches no element.
         int currentAdCatId = BaseProfile.instance.allowedAdsCatCount <= 0 ? 0 : BaseProfile.instance.allowedAdsCatId;
-        int patchatnumber = BaseProfile.instance.MaxLevelCatUpgrade;
+        int maxLevelCatUpgrade = BaseProfile.instance.MaxLevelCatUpgrade;
         LoadInfo(lvl);
         int elementIndex = 0;
         int catNumber = 4;
@@ -140,7 +140,7 @@ public class CatShopPopup : MonoBehaviour
             // Takes the offered id when it exceeds the opened count; otherwise opened plus
             // MaxLevelCatUpgrade, with negatives treated as 0.
             if (_catLevel > BaseProfile.instance.catsOpened && _catLevel != 100) maxLvl = _catLevel;
-            else maxLvl = BaseProfile.instance.catsOpened + Mathf.Max(0, patchatnumber);
+            else maxLvl = BaseProfile.instance.catsOpened + Mathf.Max(0, maxLevelCatUpgrade);
 
 
 

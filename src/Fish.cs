@@ -8,7 +8,7 @@ public class Fish : MonoBehaviour
     private static readonly Color CLEAR_COLOR = new Color(1f, 1f, 1f, 0);
     private Camera _camera;
     public GameObject Coin;
-    private MeshRenderer _spriteRenderer;
+    private MeshRenderer _meshRenderer;
     private Vector3 _startPos;
     private GameObject _mainCanvas;
     private Color _textColor;
@@ -38,11 +38,11 @@ public class Fish : MonoBehaviour
 
     public MeshRenderer GetRenderer()
     {
-        if (_spriteRenderer == null)
+        if (_meshRenderer == null)
         {
-            _spriteRenderer = GetComponentInChildren<MeshRenderer>();
+            _meshRenderer = GetComponentInChildren<MeshRenderer>();
         }
-        return _spriteRenderer;
+        return _meshRenderer;
     }
 
     private void ClearAnim()
@@ -87,9 +87,9 @@ public class Fish : MonoBehaviour
         // Clears a pending Reset from an earlier Anim so the 3-second timer starts fresh.
         CancelInvoke();        
         Invoke("Reset",3);
-        if (showFish && _spriteRenderer != null)
+        if (showFish && _meshRenderer != null)
         {
-            _fadeTween = _spriteRenderer.materials[0].DOFade(0, 1).SetEase(Ease.InQuint).OnComplete(() => { ShowCoin(coinsNum); });
+            _fadeTween = _meshRenderer.materials[0].DOFade(0, 1).SetEase(Ease.InQuint).OnComplete(() => { ShowCoin(coinsNum); });
         }
         else
         {
@@ -99,10 +99,10 @@ public class Fish : MonoBehaviour
 
     private void ShowCoin(int coinsNum)
     {
-        if (_spriteRenderer != null)
+        if (_meshRenderer != null)
         {
             Coin.gameObject.SetActive(true);
-            _spriteRenderer.sortingLayerName = "default";
+            _meshRenderer.sortingLayerName = "default";
             _text.text = string.Format("+" + GameController.FormatPrice(coinsNum));
             var coinPos = _camera.WorldToScreenPoint(transform.position);
             // The coin is in screen space: it starts 10 pixels above the fish and rises 30 pixels
@@ -142,9 +142,9 @@ public class Fish : MonoBehaviour
         // the fish.
         try
         {
-            if (_spriteRenderer != null)
+            if (_meshRenderer != null)
             {
-                _spriteRenderer.materials[0].color = Color.white;
+                _meshRenderer.materials[0].color = Color.white;
             }
         }
         catch (System.Exception exc)

@@ -438,7 +438,7 @@ public class GameController : MonoBehaviour
         float result = 0;
         foreach (var cat in _cats)
         {
-            result += F(BaseProfile.instance.catsOpened, cat.CatLevel);
+            result += CatProgressShare(BaseProfile.instance.catsOpened, cat.CatLevel);
         }
         // Base share is (catsOpened + 1) * 4. The total is capped at 100 so the fill amounts stay
         // within 0..1.
@@ -454,7 +454,7 @@ public class GameController : MonoBehaviour
         
     }
     
-    private float F(int n, int i)
+    private float CatProgressShare(int n, int i)
     {
         if (i == 0)
         {
@@ -884,7 +884,7 @@ public class GameController : MonoBehaviour
     #endregion Shops
     public void SpawnCat(Vector3 pos, int level, bool isRessurect, bool fromMixing = false, bool fromMagneto = false)
     {
-        int mupg = 0;
+        int maxCatUpgrade = 0;
         int layer = GetLayerByLevel(level);
         if (BaseProfile.instance.isTransitionOpen < layer)
             BaseProfile.instance.isTransitionOpen = layer;
@@ -909,7 +909,7 @@ public class GameController : MonoBehaviour
                 ShowRespawnButton();
                 return;
             }
-            mupg = BaseProfile.instance.MaxLevelCatUpgrade;
+            maxCatUpgrade = BaseProfile.instance.MaxLevelCatUpgrade;
             if (BaseProfile.instance.isTransitionOpen < layer)
                 BaseProfile.instance.isTransitionOpen = layer;
             _catsToNewLocation = canvasController.ShowLevelsButtons();
@@ -923,17 +923,17 @@ public class GameController : MonoBehaviour
         catObj.transform.SetParent(ParentToObjects);
         cat.GameController = this;
         cat.MagnetoPopup = MagnetoPopup.gameObject;
-        cat.SetStartState(level, CatSprites[level], isRessurect, mupg, _fishStack);
+        cat.SetStartState(level, CatSprites[level], isRessurect, maxCatUpgrade, _fishStack);
         if (!isRessurect)
         {
             var expl = Instantiate(poof, pos, Quaternion.identity);
             expl.transform.localScale = catObj.transform.localScale * 4;
-            var skeletomAnim = expl.GetComponent<SkeletonAnimation>();
-            skeletomAnim.AnimationState.Complete += (TrackEntry) =>
+            var skeletonAnim = expl.GetComponent<SkeletonAnimation>();
+            skeletonAnim.AnimationState.Complete += (TrackEntry) =>
             {
                 Destroy(expl);
             };
-            skeletomAnim.state.SetAnimation(0, "expl", false);
+            skeletonAnim.state.SetAnimation(0, "expl", false);
             if (CurrLayer != layer && layer < canvasController.LevelsButtons.Length)
                 StartCoroutine(AnimateButtonLevel(layer));
             if (fromMixing && layer != CurrLayer)

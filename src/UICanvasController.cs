@@ -82,16 +82,16 @@ public class UICanvasController : MonoBehaviour
                     onlyOneTime = true;
                     LevelsButtons[j].gameObject.SetActive(true);
                     LevelsButtons[j].GetComponent<ButtonsController>().ShowFill();
-                    int a1 = BaseProfile.instance.catsOpened + 1;
+                    int openedInWorld = BaseProfile.instance.catsOpened + 1;
                     // Wraps the count into 1..6 while the fill is measured out of 7. For example,
-                    // catsOpened 8 gives a1 = 3, a return value of 4 and a fill of round(3 / 7 *
-                    // 100) = 43; the highest possible fill is 86.
-                    while (a1 > 6)
+                    // catsOpened 8 gives openedInWorld = 3, a return value of 4 and a fill of
+                    // round(3 / 7 * 100) = 43; the highest possible fill is 86.
+                    while (openedInWorld > 6)
                     {
-                        a1 -= 6;
+                        openedInWorld -= 6;
                     }
-					closeCatsInPage = 7 - a1;
-                    LevelsButtons[j].GetComponent<ButtonsController>().Fill(Mathf.Round(((a1) / 7.0f) * 100));
+					closeCatsInPage = 7 - openedInWorld;
+                    LevelsButtons[j].GetComponent<ButtonsController>().Fill(Mathf.Round(((openedInWorld) / 7.0f) * 100));
                 }
                 else
                 {
