@@ -186,7 +186,6 @@ public class Cat : MonoBehaviour
     /// </summary>
     private void AnimateCoinAppear()
     {
-        var currentScale = _transform.localScale;
         mySequence = DOTween.Sequence();
         mySequence.OnComplete(() =>
         {
@@ -431,7 +430,7 @@ public class Cat : MonoBehaviour
         // y is random in the band for row CatLevel % 6; the band's top is limited to [0, yMax].
         var y = UnityEngine.Random.Range(yMinCenter, Mathf.Clamp(yMinCenter + columnHeight, 0f, GameController.GameArea.yMax));
         var targetPoint = new Vector3(x, y, 0);
-        var distance = (targetPoint - (Vector3) _transform.position).magnitude;
+        var distance = (targetPoint - _transform.position).magnitude;
         Vector3 moveTarget = Vector3.zero;
         // Beyond 1 unit the move is limited to a one-unit step toward the point; within 1 unit
         // moveTarget stays zero and the cat stays.
@@ -523,7 +522,7 @@ public class Cat : MonoBehaviour
                 }
             }
 
-            if ((_targetPosition - (Vector3)_transform.position).magnitude < 0.05f)
+            if ((_targetPosition - _transform.position).magnitude < 0.05f)
             {
                 _step = Vector2.zero;
                 _targetPosition = _transform.position;
@@ -534,7 +533,7 @@ public class Cat : MonoBehaviour
             GetRenderer().enabled = !IsHided;
             // Moves a tenth of the remaining distance each frame, so speed depends on frame rate;
             // it snaps once within 0.1 units.
-            _transform.position += (_forceMovePosition - (Vector3) _transform.position) / 10f;
+            _transform.position += (_forceMovePosition - _transform.position) / 10f;
             if ((_transform.position - _forceMovePosition).sqrMagnitude < 0.01f)
             {
                 _transform.position = _forceMovePosition;

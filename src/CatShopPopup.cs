@@ -150,8 +150,7 @@ public class CatShopPopup : MonoBehaviour
             {
                 _shopElements[elementIndex].gameObject.SetActive(true);
                 FillFieldsForCat(_shopElements[elementIndex], BaseProfile.instance.GetCatPurchased(elementIndex + 1), elementIndex + 1);
-                bool showAtention = false;
-                _shopElements[elementIndex].GetAttention().gameObject.SetActive(showAtention);
+                _shopElements[elementIndex].GetAttention().gameObject.SetActive(false);
                 // The ads button shows only when a video is ready and this is the ad cat.
                 bool active = (DordevelLocator.getPlugin().IsRewardedVideoLoaded && currentAdCatId == elementIndex + 1);
                 _shopElements[elementIndex].GetAdsButton().gameObject.SetActive(active);

@@ -679,19 +679,19 @@ public class GameController : MonoBehaviour
         string retStr = string.Empty;
         if (value >= 1e+12f)
         {
-            retStr = string.Format("{0:0.00}T", (float)value / 1e+12f);
+            retStr = string.Format("{0:0.00}T", value / 1e+12f);
         }
         else if (value >= 1e+9f)
         {
-            retStr = string.Format("{0:0.00}B", (float)value / 1e+9f);
+            retStr = string.Format("{0:0.00}B", value / 1e+9f);
         }
         else if (value >= 1e+6f)
         {
-            retStr = string.Format("{0:0.00}M", (float)value / 1e+6f);
+            retStr = string.Format("{0:0.00}M", value / 1e+6f);
         }
         else if (value >= 1e+3f)
         {
-            retStr = string.Format("{0}K", ((float)value / 1000f).ToString("0.00"));
+            retStr = string.Format("{0}K", (value / 1000f).ToString("0.00"));
         }
         else
         {
@@ -795,7 +795,7 @@ public class GameController : MonoBehaviour
 
     public void OnBuyOfferClick()
     {
-        PurchaserObject.BuyConsumable("com.selrarel.cats.evolution.superoffer");
+        PurchaserObject.BuyConsumable(Purchaser.SuperOfferId);
     }
 
     public void BuyOffer()
@@ -983,7 +983,6 @@ public class GameController : MonoBehaviour
 
     public bool CheckIsLastCatBuyed()
     {
-        int n = BaseProfile.instance.MaxLevelCatUpgrade;
         int idx = BaseProfile.instance.catsOpened - 3;
         // Returns true while idx is 1 or less. Otherwise it checks the purchase record of the cat
         // three levels below the highest opened level.
@@ -1337,7 +1336,7 @@ public class GameController : MonoBehaviour
             {
                 canvasController.LevelsButtons[countLevels + 1].SetActive(true);
                 canvasController.LevelsButtons[countLevels + 1].GetComponent<ButtonsController>().ShowFill();
-                canvasController.LevelsButtons[countLevels + 1].GetComponent<ButtonsController>().Fill(Mathf.Round((float)1 / 7 * 100));
+                canvasController.LevelsButtons[countLevels + 1].GetComponent<ButtonsController>().Fill(Mathf.Round(1f / 7 * 100));
             }
             _catsToNewLocation = 6;
             NewCatPopupRegionButton.SetActive(true);
@@ -1457,8 +1456,7 @@ public class GameController : MonoBehaviour
 
         _crates.Add(cr);
         // Uses the same rule as ShowLayer, based on the crate upgrade level.
-        var tmpLayer = CurrLayer != GetLayerByLevel(BaseProfile.instance.upd4lvl);
-        if (tmpLayer)
+        if (CurrLayer != GetLayerByLevel(BaseProfile.instance.upd4lvl))
         {
             cr.SetSortingOrderLayer("default");
         }
@@ -1611,8 +1609,6 @@ public class GameController : MonoBehaviour
         if (pauseStatus)
         {
             Debug.Log("Setup notifications");
-            long seconds = (120 + BaseProfile.instance.upd3lvl * 30) * 60;
-            TimeSpan timeSpan = new TimeSpan(0, 0, (int) seconds);
             //уничтожить кешированную нотификацию(Когда пришли в игру)
             LocalNotification.CancelNotification(0);
             //Запомнить текущий тайм стемп

@@ -33,14 +33,12 @@ namespace Dordevel
 			intentObject.Call<AndroidJavaObject>("setType", type);
 			intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), text);
 
-			var imageUri = path;
-
 			// A null or empty path shares text only. A path whose file does not exist is dropped
 			// too, with only a log line.
 			if (!string.IsNullOrEmpty(path))
 			{
 				AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
-				AndroidJavaObject fileObject = new AndroidJavaObject("java.io.File", imageUri);
+				AndroidJavaObject fileObject = new AndroidJavaObject("java.io.File", path);
 				AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject>("fromFile", fileObject);
 				var fileExists = fileObject.Call<bool>("exists");
 				Debug.Log(string.Format("File {0} exists: {1}", path, fileExists));
